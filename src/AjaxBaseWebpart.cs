@@ -15,7 +15,7 @@ namespace Aras.WebParts
 {
     // Create a namespace attribute for the xml serializer and the webpart.
     [XmlRoot(Namespace = "Aras.WebParts.AjaxBaseWebpart")]
-    public class AjaxBaseWebpart : WebPart
+    public class AjaxBaseWebpart : Microsoft.SharePoint.WebPartPages.WebPart
     {
         public AjaxBaseWebpart()
             :
