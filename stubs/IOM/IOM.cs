@@ -89,6 +89,9 @@ namespace Aras.IOM
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(aml);
             _node = doc.DocumentElement;
+            // A result of one item is that item.
+            if (_node.Name == "Result" && _node.SelectNodes("Item").Count == 1)
+                _node = (XmlElement)_node.SelectSingleNode("Item");
         }
 
         public Item apply()
