@@ -24,7 +24,7 @@ namespace Aras.WebParts
             // disabled.
             if (GridViewControl != null && (PreviousPageLinkIsEnabled || NextPageLinkIsEnabled))
             {
-                output.Write("<table cellspacing='0' border='0' style='width:100%;'><tr><td align='center' valign='middle' style='padding-top:0px;padding-bottom:4px;vertical-align:middle;font-weight:bold;color=DarkBlue;background-color:#f2f2f2;border-color:LightGrey;border-width:1px;border-style:solid;'>");
+                output.Write("<table cellspacing='0' border='0' style='width:100%;'><tr><td align='center' valign='middle' style='padding-top:0px;padding-bottom:4px;vertical-align:middle;font-weight:bold;color:DarkBlue;background-color:#f2f2f2;border-color:LightGrey;border-width:1px;border-style:solid;'>");
                 RenderImage(output, PreviousPageLinkIsEnabled, "previouspage", "/_layouts/images/prev.gif", "/_layouts/images/blank.gif", "Previous Page");
                 // PageIndex is zero-based, so the first page shows as "Page 1 of N".
                 output.Write(string.Format("Page {0} of {1}", (GridViewControl.PageIndex + 1).ToString(), GridViewControl.PageCount.ToString()));
