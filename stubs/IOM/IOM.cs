@@ -155,9 +155,7 @@ namespace Aras.IOM
 
         public int getItemCount()
         {
-            if (_node.Name == "Item")
-                return 1;
-            return isError() ? -1 : _node.SelectNodes("Item").Count;
+            return _node.Name == "Item" ? 1 : _node.SelectNodes("Item").Count;
         }
 
         public Item getItemByIndex(int index)
