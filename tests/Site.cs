@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Xunit;
 
 namespace Aras.WebParts.Tests
 {
