@@ -61,13 +61,12 @@ namespace Aras.WebParts
         {
             get
             {
-                string _SessionPropertyName = "ItemGridWebPart - host URL";
+                string _SessionPropertyName = "ItemGridWebPart - host URL: " + HttpContext.Current.Request.Url.AbsolutePath;
                 string _res = (string)HttpContext.Current.Session[_SessionPropertyName];
                 if (_res == null)
                 {
                     string _cur_url = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Path);
-                    // The first value stored wins for the whole session, even if the visitor later
-                    // opens the part on a page under another path.
+                    // Kept per page path, so a page under another path gets its own site address.
                     HttpContext.Current.Session[_SessionPropertyName] = _cur_url.Substring(0, _cur_url.LastIndexOf("/"));
                     _res = (string)HttpContext.Current.Session[_SessionPropertyName];
                 }
@@ -169,9 +168,9 @@ namespace Aras.WebParts
                 _createDataTable();
                 _createSourceObject(_UpdatedPanel.ContentTemplateContainer.Controls);
                 _createSPGridView(_UpdatedPanel.ContentTemplateContainer.Controls);
-                // With auto search off, the flag is set now so OnPreRender skips the first load
-                // and data arrives only on Search.
-                if (!IsAutoSearch)
+                // With auto search off and no Search run yet, the flag is set now so OnPreRender
+                // skips the load and data arrives only on Search; after it, a sort refills the table.
+                if (!IsAutoSearch && _criterion == null)
                     _data_populated = true;//do not touch Innovator on Page_Load if IsAutoSearch == false
             }
             catch (Exception ex)

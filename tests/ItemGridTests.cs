@@ -35,6 +35,8 @@ namespace Aras.WebParts.Tests
             browser.Search("");
             Assert.Equal("PART-1,PART-2", browser.Rows());
             Assert.Equal("Page 1 of 3", browser.Pager);
+            browser.Event("ItemGrid$ArasItemGrid", "Sort$name");
+            Assert.Equal("PART-4,PART-2", browser.Rows());
         }
 
         [Fact]
