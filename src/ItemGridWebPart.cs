@@ -430,8 +430,6 @@ namespace Aras.WebParts
 
         private void _populateDataTable()
         {
-            DataTable m_DataTable = sourceDataTable;
-
             string query_aml = SPGridDef.Query;
             // With an empty query no rows are added and the grid stays empty.
             if (query_aml == null || query_aml.Trim().Length == 0)
@@ -461,8 +459,6 @@ namespace Aras.WebParts
         private void _addRow(Item uitem)
         {
             DataRow m_Row = sourceDataTable.NewRow();
-
-            Uri _myUri = HttpContext.Current.Request.Url;
 
 
             for (int _col_i = 0; _col_i < SPGridDef.Columns.Count; _col_i++)
